@@ -20,6 +20,42 @@ namespace SCLFileGenerator
 		/// the LPHD PhyNam sAddr.
 		/// </summary>
 		private const string REPLACE_IED = "IED";
+		private enum SET_NAMESPACE { SOURCE = 1, TARGET = 2 }
+		private const string XML_SCL = "SCL";
+		private const string XML_HEADER = "Header";
+		private const string XML_TOOLID = "toolID";
+		private const string XML_IED = "IED";
+		private const string XML_SERVER = "Server";
+		private const string XML_LDEVICE = "LDevice";
+		private const string XML_LN = "LN";
+		private const string XML_LN0 = "LN0";
+		private const string XML_DOI = "DOI";
+		private const string XML_DAI = "DAI";
+		private const string XML_DO = "DO";
+		private const string XML_VAL = "Val";
+		private const string XML_NAME = "name";
+		private const string XML_ID = "id";
+		private const string XML_LNTYPE = "lnType";
+		private const string XML_LNCLASS = "lnClass";
+		private const string XML_PREFIX = "prefix";
+		private const string XML_NAMEPLT = "NamPlt";
+		private const string XML_PHYNAM = "PhyNam";
+		private const string XML_SADDR = "sAddr";
+		private const string XML_LPHD = "LPHD";
+		private const string XML_RFUF = "RFUF";
+		private const string XML_QVVR = "QVVR";
+		private const string XML_RFLO = "RFLO";
+		private const string XML_DATATYPETEMPLATES = "DataTypeTemplates";
+		private const string XML_LNODETYPE = "LNodeType";
+		private const string XML_DOTYPE = "DOType";
+		private const string XML_ENUMTYPE = "EnumType";
+		private const string XML_DATASET = "DataSet";
+		private const string XML_FCDA = "FCDA";
+		private const string XML_REPORTCONTROL = "ReportControl";
+		private const string XML_DATSET = "datSet";
+		private const string XML_DOTYPE_FOR_GENERIC_SIMPLE_DEL = "GenericSimpleDEL";
+		private const string XML_DOTYPE_FOR_GENERIC_LIMIT_DEL = "GenericLimitDEL";
+		private const string XML_DOTYPE_FOR_GENERIC_SIMPLE_WYE = "GenericSimpleWYE";
 		#endregion
 
 		#region VARIABLES

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using XmlUtils;
 using System.Collections;
 using MIMIC;
 
@@ -50,7 +49,7 @@ namespace SCLFileGenerator
 					};
 
 				// Get the first IED element
-				eSubstation = XmlUtils.XmlUtils.GetElement(ref eSCL, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
+				eSubstation = XmlUtils.GetElement(ref eSCL, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
 				aTargetSCL.DocumentElement.InsertBefore(eSubstationPart, eSubstation);
 
 
@@ -119,7 +118,7 @@ namespace SCLFileGenerator
 					};
 
 				// Get the first IED element
-				eSubstation = XmlUtils.XmlUtils.GetElement(ref eSCL, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
+				eSubstation = XmlUtils.GetElement(ref eSCL, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
 				aTargetSCL.DocumentElement.InsertBefore(eSubstationPart, eSubstation);
 
 
@@ -808,7 +807,7 @@ namespace SCLFileGenerator
 							};
 
 							// Find the place where it is inserted based on ConductingEquipment tags
-							XmlElement eFirstCEInList = XmlUtils.XmlUtils.GetElement(ref eBay, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
+							XmlElement eFirstCEInList = XmlUtils.GetElement(ref eBay, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
 							// Each plain LNode goes before the first ConductingEquipment so that
 							// LNodes precede the equipment in the Bay. With no equipment yet, it
 							// is appended.
