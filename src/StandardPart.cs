@@ -869,12 +869,13 @@ namespace SCLFileGenerator
 							"/" + m_sTargetNSPrefix + "AccessPoint/" + m_sTargetNSPrefix + XML_SERVER +
 							"/" + m_sTargetNSPrefix + XML_LDEVICE + "/" + m_sTargetNSPrefix + XML_LN0;
 					eElement = (XmlElement)aTargetSCL.SelectSingleNode(sPath, m_TargetNamespaceManager);
-					sTempValue = m_sTargetNSPrefix + "DataSet";
-					// eElement is dereferenced here before its null check, so this method requires
-					// that LLN0 exist in the target.
-					nlDataSets = eElement.SelectNodes(sTempValue, m_TargetNamespaceManager);
-					sTempValue = m_sTargetNSPrefix + "ReportControl";
-					nlReportControls = eElement.SelectNodes(sTempValue, m_TargetNamespaceManager);
+					if (eElement != null)
+					{
+						sTempValue = m_sTargetNSPrefix + "DataSet";
+						nlDataSets = eElement.SelectNodes(sTempValue, m_TargetNamespaceManager);
+						sTempValue = m_sTargetNSPrefix + "ReportControl";
+						nlReportControls = eElement.SelectNodes(sTempValue, m_TargetNamespaceManager);
+					}
 					if (eElement != null && nlDataSets != null && nlReportControls != null)
 					{
 						eFirstDOI = XmlUtils.GetElement(ref eElement, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
@@ -1157,9 +1158,8 @@ namespace SCLFileGenerator
 					eLN0 = (XmlElement)aTargetSCL.SelectSingleNode(sPath, m_TargetNamespaceManager);
 					if (eLN0 != null)
 					{
-						// At most eight positional DataSet entries in the source LLN0 are scanned.
-						// The loop stops at the first index that has no FCDA matching this LN, so
-						// a matching set after a non-matching one is never reached.
+						// At most eight positional DataSet entries in the source LLN0 are scanned;
+						// an index with no FCDA matching this LN is passed over.
 						while (iDataSetIndex < 9)   // data set indexes are from 1 to 8
 						{
 							sPath = "/" + m_sSourceNSPrefix + "SCL/" + m_sSourceNSPrefix + XML_IED +
@@ -1239,10 +1239,8 @@ namespace SCLFileGenerator
 										}
 									}
 								}
-								iDataSetIndex++;
 							}
-							else
-								break;
+							iDataSetIndex++;
 						}
 					}
 				}

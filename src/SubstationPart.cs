@@ -446,8 +446,8 @@ namespace SCLFileGenerator
 											// The Line element with its StopAt end point records
 											// where the ground line for this terminal ends, with x
 											// and y scaled by 3.
-											XmlElement eLine = aTargetSCL.CreateElement("esld","Line",m_sTargetNameSpaceURI);
-											XmlElement eStopAt = aTargetSCL.CreateElement("esld","StopAt",m_sTargetNameSpaceURI);
+											XmlElement eLine = aTargetSCL.CreateElement("esld","Line",sESLDNS);
+											XmlElement eStopAt = aTargetSCL.CreateElement("esld","StopAt",sESLDNS);
 											iX = eObjectMimic.m_iPosX * iUnitMultiplier;
 											iY = eObjectMimic.m_iPosY * iUnitMultiplier;
 

@@ -206,6 +206,47 @@ public class SCLFileGeneratorTests
 	}
 
 	[Fact]
+	public void TheGroundLineIsInTheEsldNamespace()
+	{
+		XmlDocument dSCL = Build(sMimic: "example/data/Mimic.xml");
+		string sStopAt = Bay + "/s:ConductingEquipment[@name='Q3']/s:Terminal/s:Private[@type='DRAVEVIO SLD']/esld:Line/esld:StopAt";
+
+		Assert.Equal("132,90,north", Text(dSCL, sStopAt + "/@sxy:x") + "," + Text(dSCL, sStopAt + "/@sxy:y") + "," + Text(dSCL, sStopAt + "/@esld:dir"));
+		Assert.Equal("esld:dir", Select(dSCL, sStopAt + "/@esld:dir")[0].Name);
+	}
+
+	[Fact]
+	public void DataSetsAfterOneWithoutTheLNAreStillCopied()
+	{
+		XmlDocument dSCL = Build();
+
+		Assert.Equal("PTOC", Text(dSCL, LDevice + "/s:LN0/s:DataSet[@name='MeasFlt']/s:FCDA/@lnClass"));
+		Assert.Equal("MeasFlt", Text(dSCL, LDevice + "/s:LN0/s:ReportControl[@name='rcbMeasFlt']/@datSet"));
+	}
+
+	[Fact]
+	public void AFirstFunctionFileWithoutLN0StillGivesADocument()
+	{
+		XmlDocument dSystem = new XmlDocument();
+		dSystem.Load(SystemFunctions[0]);
+		XmlNode eLN0 = dSystem.GetElementsByTagName("LN0")[0];
+		eLN0.ParentNode.RemoveChild(eLN0);
+		string sPath = Path.GetTempFileName();
+		try
+		{
+			dSystem.Save(sPath);
+			XmlDocument dSCL = Build(aSystem: new[] { sPath });
+
+			Assert.Equal(0, Select(dSCL, LDevice + "/s:LN0").Count);
+			Assert.Equal(10, Select(dSCL, LDevice + "/s:LN").Count);
+		}
+		finally
+		{
+			File.Delete(sPath);
+		}
+	}
+
+	[Fact]
 	public void SetsThe2006NamespaceWhenAsked()
 	{
 		XmlDocument dSCL = Build(sSchemaVersion: "2006");
