@@ -53,7 +53,7 @@ namespace MIMIC
 	public class Busbar
 	{
 		public string m_sBusbarName;
-		public ArrayList m_aNodes = new ArrayList();
+		public ArrayList m_aNodes;
 	}
 
 	/// <summary>
@@ -65,6 +65,6 @@ namespace MIMIC
 		public ushort m_ui16PlaceX;
 		public ushort m_ui16PlaceY;
 		public Hashtable m_hAttributes = new Hashtable();
-		public ArrayList m_aNodes = new ArrayList();
+		public ArrayList m_aNodes;
 	}
 }
