@@ -87,11 +87,15 @@ namespace SCLFileGenerator
 				{
 					m_SourceNamespaceManager = new XmlNamespaceManager(aDocument.NameTable);
 					aNSManager = m_SourceNamespaceManager;
+					m_sSourceNSPrefix = "";
+					m_sSourceNameSpaceURI = "";
 				}
 				else if (shType == 2)
 				{
 					m_TargetNamespaceManager = new XmlNamespaceManager(aDocument.NameTable);
 					aNSManager = m_TargetNamespaceManager;
+					m_sTargetNSPrefix = "";
+					m_sTargetNameSpaceURI = "";
 				}
 				// Only namespaces in scope on the document element are registered, so a namespace
 				// declared first on a deeper element cannot be used in XPath through these

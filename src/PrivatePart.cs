@@ -55,9 +55,9 @@ namespace SCLFileGenerator
 					//add the private part
 					eTempElement.InsertBefore(
 						aTargetSCL.ImportNode(ePrivatePart, true), eAccessPoint);
+					bResult = true;
 				}
 			}
-			// Always returns false, even when the element was inserted.
 			return bResult;
 		}
 

@@ -752,9 +752,9 @@ namespace SCLFileGenerator
 
 					sIEDName = eIedInList.GetAttribute("name");		
 
-					sXPath = @"//" + m_sTargetNSPrefix + "LDevice";
+					sXPath = @".//" + m_sTargetNSPrefix + "LDevice";
 
-					XmlNodeList xmlNodeListLDevices = aTargetSCL.SelectNodes(sXPath, m_TargetNamespaceManager);
+					XmlNodeList xmlNodeListLDevices = eIedInList.SelectNodes(sXPath, m_TargetNamespaceManager);
 				
 
 

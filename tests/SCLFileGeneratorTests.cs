@@ -179,6 +179,30 @@ public class SCLFileGeneratorTests
 	}
 
 	[Fact]
+	public void EachIEDGetsLNodesForItsOwnLDevicesOnly()
+	{
+		XmlDocument dSystem = new XmlDocument();
+		dSystem.Load(SystemFunctions[0]);
+		XmlElement eSecondIED = (XmlElement)dSystem.GetElementsByTagName("IED")[0].Clone();
+		eSecondIED.SetAttribute("name", "IED2");
+		((XmlElement)eSecondIED.GetElementsByTagName("LDevice")[0]).SetAttribute("inst", "LD9");
+		dSystem.DocumentElement.InsertAfter(eSecondIED, dSystem.GetElementsByTagName("IED")[0]);
+		string sPath = Path.GetTempFileName();
+		try
+		{
+			dSystem.Save(sPath);
+			XmlDocument dSCL = Build(aSystem: new[] { sPath });
+
+			Assert.Equal(new[] { "LD0", "LD0", "LD0", "LD0", "LD0" }, Attributes(Select(dSCL, Bay + "[@name='BAY']/s:LNode[@iedName='FEEDER1']"), "ldInst"));
+			Assert.Equal(new[] { "LD9", "LD9" }, Attributes(Select(dSCL, Bay + "[@name='BAY']/s:LNode[@iedName='IED2']"), "ldInst"));
+		}
+		finally
+		{
+			File.Delete(sPath);
+		}
+	}
+
+	[Fact]
 	public void BuildsTheSubstationSectionFromTheMimic()
 	{
 		XmlDocument dSCL = Build(sMimic: "example/data/Mimic.xml");
