@@ -49,6 +49,26 @@ public class SCLFileGeneratorTests
 		}
 	}
 
+	/// <summary>
+	/// Builds from a changed copy of the system function file, saved to a temporary file.
+	/// </summary>
+	internal static XmlDocument BuildWithChangedSystemFile(Action<XmlDocument> change)
+	{
+		XmlDocument dSystem = new XmlDocument();
+		dSystem.Load(SystemFunctions[0]);
+		change(dSystem);
+		string sPath = Path.GetTempFileName();
+		try
+		{
+			dSystem.Save(sPath);
+			return Build(aSystem: new[] { sPath });
+		}
+		finally
+		{
+			File.Delete(sPath);
+		}
+	}
+
 	internal static XmlNodeList Select(XmlDocument dSCL, string sXPath)
 	{
 		XmlNamespaceManager manager = new XmlNamespaceManager(dSCL.NameTable);
@@ -181,25 +201,16 @@ public class SCLFileGeneratorTests
 	[Fact]
 	public void EachIEDGetsLNodesForItsOwnLDevicesOnly()
 	{
-		XmlDocument dSystem = new XmlDocument();
-		dSystem.Load(SystemFunctions[0]);
-		XmlElement eSecondIED = (XmlElement)dSystem.GetElementsByTagName("IED")[0].Clone();
-		eSecondIED.SetAttribute("name", "IED2");
-		((XmlElement)eSecondIED.GetElementsByTagName("LDevice")[0]).SetAttribute("inst", "LD9");
-		dSystem.DocumentElement.InsertAfter(eSecondIED, dSystem.GetElementsByTagName("IED")[0]);
-		string sPath = Path.GetTempFileName();
-		try
+		XmlDocument dSCL = BuildWithChangedSystemFile(dSystem =>
 		{
-			dSystem.Save(sPath);
-			XmlDocument dSCL = Build(aSystem: new[] { sPath });
+			XmlElement eSecondIED = (XmlElement)dSystem.GetElementsByTagName("IED")[0].Clone();
+			eSecondIED.SetAttribute("name", "IED2");
+			((XmlElement)eSecondIED.GetElementsByTagName("LDevice")[0]).SetAttribute("inst", "LD9");
+			dSystem.DocumentElement.InsertAfter(eSecondIED, dSystem.GetElementsByTagName("IED")[0]);
+		});
 
-			Assert.Equal(new[] { "LD0", "LD0", "LD0", "LD0", "LD0" }, Attributes(Select(dSCL, Bay + "[@name='BAY']/s:LNode[@iedName='FEEDER1']"), "ldInst"));
-			Assert.Equal(new[] { "LD9", "LD9" }, Attributes(Select(dSCL, Bay + "[@name='BAY']/s:LNode[@iedName='IED2']"), "ldInst"));
-		}
-		finally
-		{
-			File.Delete(sPath);
-		}
+		Assert.Equal(new[] { "LD0", "LD0", "LD0", "LD0", "LD0" }, Attributes(Select(dSCL, Bay + "[@name='BAY']/s:LNode[@iedName='FEEDER1']"), "ldInst"));
+		Assert.Equal(new[] { "LD9", "LD9" }, Attributes(Select(dSCL, Bay + "[@name='BAY']/s:LNode[@iedName='IED2']"), "ldInst"));
 	}
 
 	[Fact]
@@ -251,23 +262,14 @@ public class SCLFileGeneratorTests
 	[Fact]
 	public void AFirstFunctionFileWithoutLN0StillGivesADocument()
 	{
-		XmlDocument dSystem = new XmlDocument();
-		dSystem.Load(SystemFunctions[0]);
-		XmlNode eLN0 = dSystem.GetElementsByTagName("LN0")[0];
-		eLN0.ParentNode.RemoveChild(eLN0);
-		string sPath = Path.GetTempFileName();
-		try
+		XmlDocument dSCL = BuildWithChangedSystemFile(dSystem =>
 		{
-			dSystem.Save(sPath);
-			XmlDocument dSCL = Build(aSystem: new[] { sPath });
+			XmlNode eLN0 = dSystem.GetElementsByTagName("LN0")[0];
+			eLN0.ParentNode.RemoveChild(eLN0);
+		});
 
-			Assert.Equal(0, Select(dSCL, LDevice + "/s:LN0").Count);
-			Assert.Equal(10, Select(dSCL, LDevice + "/s:LN").Count);
-		}
-		finally
-		{
-			File.Delete(sPath);
-		}
+		Assert.Equal(0, Select(dSCL, LDevice + "/s:LN0").Count);
+		Assert.Equal(10, Select(dSCL, LDevice + "/s:LN").Count);
 	}
 
 	[Fact]
