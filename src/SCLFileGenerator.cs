@@ -100,7 +100,7 @@ namespace SCLFileGenerator
                         xndLLN0DOs = m_MandatoryPart.GetLLN0DOs();
                         xndLNDOs = m_MandatoryPart.GetLNDOs();
                         xndLLN0FCDAs = m_MandatoryPart.GetLLN0FCDAs();
-                        xndDOTypesAndEnums = m_MandatoryPart.GetDOTypesAndEnums();//Step 1
+                        xndDOTypesAndEnums = m_MandatoryPart.GetDOTypesAndEnums();
                         hstRptCtrls = m_MandatoryPart.GetReportControls();
                         xndLNs = m_MandatoryPart.GetLNs();
                         xndLNodeTypes = m_MandatoryPart.GetLNodeTypes();
@@ -112,7 +112,6 @@ namespace SCLFileGenerator
                     // The standard part is reset each call so that content from an earlier
                     // document is not carried into this one.
                     m_StandardPart.Reset();
-                    //Step 2
                     for (int iFunctionList = 0; iFunctionList < 2; iFunctionList++)
                     {
                         int iFunctionCount = 0;
@@ -144,7 +143,7 @@ namespace SCLFileGenerator
                                     {
                                         // xndLNDOIs is passed by ref, so this call may change
                                         // which list later files see.
-                                        string dFunctionList = m_StandardPart.AddStandardPart(ref xDoc, ref xStandardFunction, ref xndLNDOIs); //Step 3
+                                        string dFunctionList = m_StandardPart.AddStandardPart(ref xDoc, ref xStandardFunction, ref xndLNDOIs);
                                         if (dFunctionList != null)
                                         {
                                             if (iFunctionList == 0) //System Function
@@ -176,20 +175,19 @@ namespace SCLFileGenerator
                 {
                     // Language, header and validation attributes are set only after all function
                     // files are merged, so they apply to the combined document.
-                    m_StandardPart.SetLanguageSupport(ref xDoc); //Step 4
-                    m_StandardPart.SetHeaderAndIEDAttribute(ref xDoc, sHeaderId, sVersion, sIEDName, sIEDType, sIEDConfigVersion); //Step 5        
+                    m_StandardPart.SetLanguageSupport(ref xDoc);
+                    m_StandardPart.SetHeaderAndIEDAttribute(ref xDoc, sHeaderId, sVersion, sIEDName, sIEDType, sIEDConfigVersion);
                     m_StandardPart.SetValidationAttributes(ref xDoc, sSchemaLocation);
                     
-                    //Steps 6,7,8,9,10,12
                     m_StandardPart.SetLLN0DOIs(ref xDoc, ref xndLLN0DOIs); 
                     m_StandardPart.SetLNDOs(ref xDoc, ref xndLLN0DOs, true);
 					m_StandardPart.SetLNDOs(ref xDoc, ref xndLNDOs, false);
 					m_StandardPart.AddLNs(ref xDoc, ref xndLNs);
 					m_StandardPart.AddLNodeTypes(ref xDoc, ref xndLNodeTypes);
                     m_StandardPart.SetLLN0FCDAs(ref xDoc,ref xndLLN0FCDAs);
-					// The DO and enum types fetched in step 1 are only applied here, after the LNs
+					// The DO and enum types from the template are only applied here, after the LNs
 					// and LNodeTypes have been added.
-					m_StandardPart.SetDOTypesAndEnumTypes(ref xDoc,ref xndDOTypesAndEnums); //Step 1
+					m_StandardPart.SetDOTypesAndEnumTypes(ref xDoc,ref xndDOTypesAndEnums);
 					m_StandardPart.SetReportControls(ref xDoc, ref hstRptCtrls);
 					m_StandardPart.AddDAIToNonStandardLNs(ref xDoc);
 					m_StandardPart.SetLPHDPhysicalName(ref xDoc, sIEDType);
@@ -200,7 +198,7 @@ namespace SCLFileGenerator
                 if (m_PrivatePart != null && m_MandatoryPart != null)
                 {
                     m_PrivatePart.SetValidationAttributes(ref xDoc, sSchemaLocation);
-                    m_PrivatePart.AddPCMObjectTypeName(ref xDoc, sPCMObjectTypeName); //Step 11
+                    m_PrivatePart.AddPCMObjectTypeName(ref xDoc, sPCMObjectTypeName);
                     //Add private elements from application functions
                     for (int i = 0; i < aApplicationFunctionFilePaths.Length; i++)
                     {
@@ -238,7 +236,7 @@ namespace SCLFileGenerator
  
                     // The descriptions are built from both lists after every file has been read,
                     // so the order of the calls matters.
-                    m_PrivatePart.AddFunctionListDescriptions(ref xDoc, ref caldStandardFunction, ref caldStandardAndSystemFunction);//Step 13
+                    m_PrivatePart.AddFunctionListDescriptions(ref xDoc, ref caldStandardFunction, ref caldStandardAndSystemFunction);
 
 					XmlNodeList xndPrivates = m_MandatoryPart.GetPrivates();
 					if(xndPrivates != null)
@@ -344,7 +342,7 @@ namespace SCLFileGenerator
 						xndLLN0DOs = m_MandatoryPart.GetLLN0DOs();
 						xndLNDOs = m_MandatoryPart.GetLNDOs();
 						xndLLN0FCDAs = m_MandatoryPart.GetLLN0FCDAs();
-						xndDOTypesAndEnums = m_MandatoryPart.GetDOTypesAndEnums();//Step 1
+						xndDOTypesAndEnums = m_MandatoryPart.GetDOTypesAndEnums();
 						hstRptCtrls = m_MandatoryPart.GetReportControls();
 						xndLNs = m_MandatoryPart.GetLNs();
 						xndLNodeTypes = m_MandatoryPart.GetLNodeTypes();
@@ -354,7 +352,6 @@ namespace SCLFileGenerator
 				if (m_StandardPart != null)
 				{
 					m_StandardPart.Reset();
-					//Step 2
 					for (int iFunctionList = 0; iFunctionList < 2; iFunctionList++)
 					{
 						int iFunctionCount = 0;
@@ -378,7 +375,7 @@ namespace SCLFileGenerator
 									if (xStandardFunction.DocumentElement != null && 
 										xStandardFunction.DocumentElement.Name == "SCL")
 									{
-										string dFunctionList = m_StandardPart.AddStandardPart(ref xDoc, ref xStandardFunction, ref xndLNDOIs); //Step 3
+										string dFunctionList = m_StandardPart.AddStandardPart(ref xDoc, ref xStandardFunction, ref xndLNDOIs);
 										if (dFunctionList != null)
 										{
 											if (iFunctionList == 0) //System Function
@@ -407,18 +404,17 @@ namespace SCLFileGenerator
 
 				if (m_StandardPart != null)
 				{
-					m_StandardPart.SetLanguageSupport(ref xDoc); //Step 4
-					m_StandardPart.SetHeaderAndIEDAttribute(ref xDoc, sHeaderId, sVersion, sIEDName, sIEDType, sIEDConfigVersion); //Step 5        
+					m_StandardPart.SetLanguageSupport(ref xDoc);
+					m_StandardPart.SetHeaderAndIEDAttribute(ref xDoc, sHeaderId, sVersion, sIEDName, sIEDType, sIEDConfigVersion);
 					m_StandardPart.SetValidationAttributes(ref xDoc, sSchemaLocation);
                     
-					//Steps 6,7,8,9,10,12
 					m_StandardPart.SetLLN0DOIs(ref xDoc, ref xndLLN0DOIs); 
 					m_StandardPart.SetLNDOs(ref xDoc, ref xndLLN0DOs, true);
 					m_StandardPart.SetLNDOs(ref xDoc, ref xndLNDOs, false);
 					m_StandardPart.AddLNs(ref xDoc, ref xndLNs);
 					m_StandardPart.AddLNodeTypes(ref xDoc, ref xndLNodeTypes);
 					m_StandardPart.SetLLN0FCDAs(ref xDoc,ref xndLLN0FCDAs);
-					m_StandardPart.SetDOTypesAndEnumTypes(ref xDoc,ref xndDOTypesAndEnums); //Step 1
+					m_StandardPart.SetDOTypesAndEnumTypes(ref xDoc,ref xndDOTypesAndEnums);
 					m_StandardPart.SetReportControls(ref xDoc, ref hstRptCtrls);
 					m_StandardPart.AddDAIToNonStandardLNs(ref xDoc);
 					m_StandardPart.SetLPHDPhysicalName(ref xDoc, sIEDType);
@@ -427,7 +423,7 @@ namespace SCLFileGenerator
 				if (m_PrivatePart != null && m_MandatoryPart != null)
 				{
 					m_PrivatePart.SetValidationAttributes(ref xDoc, sSchemaLocation);
-					m_PrivatePart.AddPCMObjectTypeName(ref xDoc, sPCMObjectTypeName); //Step 11
+					m_PrivatePart.AddPCMObjectTypeName(ref xDoc, sPCMObjectTypeName);
 					//Add private elements from application functions
 					for (int i = 0; i < aApplicationFunctionFilePaths.Length; i++)
 					{
@@ -460,7 +456,7 @@ namespace SCLFileGenerator
 						}
 					}
  
-					m_PrivatePart.AddFunctionListDescriptions(ref xDoc, ref caldStandardFunction, ref caldStandardAndSystemFunction);//Step 13
+					m_PrivatePart.AddFunctionListDescriptions(ref xDoc, ref caldStandardFunction, ref caldStandardAndSystemFunction);
 
 					XmlNodeList xndPrivates = m_MandatoryPart.GetPrivates();
 					if(xndPrivates != null)
