@@ -323,7 +323,6 @@ namespace SCLFileGenerator
 				SetNamespaceManager(ref dSCLDocument, 2);
 
 				XmlElement eIED = null;
-				XmlElement eTempElement = null;
 				XmlElement eReferenceElement = null;
 				string [] sElementsToFind = null;
 

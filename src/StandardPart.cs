@@ -137,9 +137,9 @@ namespace SCLFileGenerator
 				m_sSourceNameSpaceURI = "";
 				// Source namespace state is cleared and rebuilt for every call, because each call
 				// may pass a different source document.
-				SetNamespaceManager(ref aSourceSCL, 1);
+				SetNamespaceManager(ref aSourceSCL, (int) SET_NAMESPACE.SOURCE);
 				sPath = m_sSourceNSPrefix + "SCL/" + m_sSourceNSPrefix + "Header/@id";
-				XmlNode nodeTemp = (XmlAttribute)aSourceSCL.SelectSingleNode(sPath, m_SourceNamespaceManager);
+				XmlNode nodeTemp = aSourceSCL.SelectSingleNode(sPath, m_SourceNamespaceManager);
 				if (nodeTemp != null)
 				{
 					sMimicID = nodeTemp.Value;

@@ -165,7 +165,6 @@ namespace SCLFileGenerator
 					// point the only Bay is "BAY", because the busbar bays are added last.
 					string sXPath=@"/" + m_sTargetNSPrefix + "SCL/" + m_sTargetNSPrefix + "Substation/" + m_sTargetNSPrefix + "VoltageLevel/" + m_sTargetNSPrefix + "Bay/" + m_sTargetNSPrefix + "ConductingEquipment";
 					bool bVirtual = false;
-					bool bMaster = false;
 					ArrayList aSlaveConductingEquipments = new ArrayList();
 					XmlNodeList xnListConductingEquipments = aTargetSCL.SelectNodes(sXPath, this.m_TargetNamespaceManager);
 
@@ -188,12 +187,9 @@ namespace SCLFileGenerator
 
 						if (bVirtual)
 						{
-							XmlElement xeConductingEquipment = null;
 							foreach (XmlElement eConductingEquipment in xnListConductingEquipments) 
 							{
-								xeConductingEquipment = eConductingEquipment;	
-								
-								string sName = xeConductingEquipment.GetAttribute("name");								
+								string sName = eConductingEquipment.GetAttribute("name");								
 
 								int iEquipmentType = 0;
 								// This name-to-type table must stay the inverse of
@@ -230,7 +226,7 @@ namespace SCLFileGenerator
 									// The clone is deep, so its LNodes and Terminals are stripped
 									// below. This leaves a slave with the name, desc and type
 									// attributes only, plus virtual="true".
-									XmlElement eNewSlaveConductingEquipment = (XmlElement)xeConductingEquipment.Clone();
+									XmlElement eNewSlaveConductingEquipment = (XmlElement)eConductingEquipment.Clone();
 				
 									ArrayList aEquipments = new ArrayList();
 									// The children are copied into a list first, because removing
@@ -268,7 +264,6 @@ namespace SCLFileGenerator
 					ArrayList unEvaluatedConductingEquipments = new ArrayList();
 
 					IEnumerator ieConductingEquipments = xnListConductingEquipments.GetEnumerator();
-					int iCeCount = 0;
 					// Mimic coordinates are scaled by 3 into SCL coordinates. For example, a mimic
 					// X of 40 becomes sxy:x="120".
 					int iUnitMultiplier = 3;			
@@ -367,7 +362,7 @@ namespace SCLFileGenerator
 												// mimic object type, and it is written as the
 												// equipment name. For example, "11" becomes "Q3"; an
 												// unknown type writes an empty string.
-												if (sKey.ToLower() == "master") eConductingEquipmentForSetAttrs.SetAttribute(sKey,sESLDNS, GetConductingEquipmentName((int)int.Parse(eMimicObject.m_hAttributes[sKey].ToString())));													
+												if (sKey.ToLower() == "master") eConductingEquipmentForSetAttrs.SetAttribute(sKey,sESLDNS, GetConductingEquipmentName(int.Parse(eMimicObject.m_hAttributes[sKey].ToString())));													
 												else eConductingEquipmentForSetAttrs.SetAttribute(sKey,sESLDNS, eMimicObject.m_hAttributes[sKey].ToString());
 											}
 										}
@@ -470,7 +465,6 @@ namespace SCLFileGenerator
 
 										eConductingEquipmentForSetAttrs.AppendChild(eTerminal);
 									}
-									iCeCount++;
 									bEqFoundFromMimic = true;
 								}
 							}
@@ -726,7 +720,6 @@ namespace SCLFileGenerator
 			bool bRet = false;
 			string sXPath = null;
 			string[] arrElementOrder = null;
-			XmlElement eConductingEquipment = null;
 			// Equipment with an unrecognised instance is named Q100, Q101 and so on, in creation
 			// order. Q100 to Q103 map back to mimic types 31 to 34.
 			int breakerIndex = 100;
