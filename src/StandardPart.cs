@@ -105,11 +105,11 @@ namespace SCLFileGenerator
 			XmlElement eSourceElement = null;
 			XmlElement eTempLN = null;
 			XmlElement eElement = null;
-			XmlElement eElement2 = null;
-			XmlElement eLN = null;
+			XmlElement eNewDOI = null;
+			XmlElement eReferenceElement = null;
 			XmlElement eLNDOI = null;
-			XmlElement eLNDOI2 = null;
-			XmlElement eLNode = null;
+			XmlElement eFirstDOI = null;
+			XmlElement eNewLNodeType = null;
 			XmlElement eLNodeType = null;
 			XmlElement eDOType = null;
 			XmlElement eEnumType = null;
@@ -171,7 +171,7 @@ namespace SCLFileGenerator
 								// The DOIs are inserted before the LN's existing first DOI, so the
 								// supplied DOIs come ahead of the ones already present. When there
 								// is no DOI, a null reference appends them.
-								eLNDOI2 = XmlUtils.GetElement(ref eElement, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+								eFirstDOI = XmlUtils.GetElement(ref eElement, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
 								myEnumerator2 = nlLNDOIs.GetEnumerator();
 								myEnumerator2.Reset();
 								while (myEnumerator2.MoveNext())
@@ -179,11 +179,11 @@ namespace SCLFileGenerator
 									eLNDOI = (XmlElement)myEnumerator2.Current;
 									// The DOIs are imported afresh for each LN, because one node
 									// cannot be inserted under several parents.
-									eElement2 = (XmlElement)aTargetSCL.ImportNode(eLNDOI, true);
-									if (eElement2.GetAttribute("name").CompareTo(XML_NAMEPLT)==0)
+									eNewDOI = (XmlElement)aTargetSCL.ImportNode(eLNDOI, true);
+									if (eNewDOI.GetAttribute("name").CompareTo(XML_NAMEPLT)==0)
 									{
 										sPath = m_sTargetNSPrefix+"DAI/@sAddr";
-										attrTarget = (XmlAttribute)eElement2.SelectSingleNode(sPath, m_TargetNamespaceManager);
+										attrTarget = (XmlAttribute)eNewDOI.SelectSingleNode(sPath, m_TargetNamespaceManager);
 										sPath = m_sSourceNSPrefix + "SCL/" + m_sSourceNSPrefix + "Header/@id";
 										attrSource = (XmlAttribute)aSourceSCL.SelectSingleNode(sPath, m_SourceNamespaceManager);
 										if (attrTarget != null && attrSource != null)
@@ -206,7 +206,7 @@ namespace SCLFileGenerator
 											attrTarget.Value = sAddr;
 										}
 									}
-									eElement.InsertBefore(eElement2, eLNDOI2);
+									eElement.InsertBefore(eNewDOI, eFirstDOI);
 								}
 							}
 						}
@@ -237,17 +237,17 @@ namespace SCLFileGenerator
 								// The source LN is imported and filled with DOIs before it is
 								// appended, so it lands in the target LDevice complete.
 								eTempLN = (XmlElement)aTargetSCL.ImportNode(eSourceElement, true);
-								eLNDOI2 = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+								eFirstDOI = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
 								myEnumerator2 = nlLNDOIs.GetEnumerator();
 								myEnumerator2.Reset();
 								while (myEnumerator2.MoveNext())
 								{
 									eLNDOI = (XmlElement)myEnumerator2.Current;
-									eElement2 = (XmlElement)aTargetSCL.ImportNode(eLNDOI, true);
-									if (eElement2.GetAttribute("name").CompareTo(XML_NAMEPLT) == 0)
+									eNewDOI = (XmlElement)aTargetSCL.ImportNode(eLNDOI, true);
+									if (eNewDOI.GetAttribute("name").CompareTo(XML_NAMEPLT) == 0)
 									{
 										sPath = m_sTargetNSPrefix + "DAI/@sAddr";
-										attrTarget = (XmlAttribute)eElement2.SelectSingleNode(sPath, m_TargetNamespaceManager);
+										attrTarget = (XmlAttribute)eNewDOI.SelectSingleNode(sPath, m_TargetNamespaceManager);
 										sPath = m_sSourceNSPrefix + "SCL/" + m_sSourceNSPrefix + "Header/@id";
 										attrSource = (XmlAttribute)aSourceSCL.SelectSingleNode(sPath, m_SourceNamespaceManager);
 										if (attrTarget != null && attrSource != null)
@@ -262,7 +262,7 @@ namespace SCLFileGenerator
 											attrTarget.Value = sAddr;
 										}
 									}
-									eTempLN.InsertBefore(eElement2, eLNDOI2);
+									eTempLN.InsertBefore(eNewDOI, eFirstDOI);
 								}
 								eElement.AppendChild(eTempLN);
 								// GetAttribute returns an empty string, not null, when the
@@ -296,7 +296,7 @@ namespace SCLFileGenerator
 							arrTags = new string[] { XML_DOTYPE, XML_ENUMTYPE};
 							// LNodeTypes are inserted before the first DOType or EnumType, so the
 							// template order stays LNodeType, DOType, EnumType.
-							eLN = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+							eReferenceElement = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
 							myEnumerator = nlLNodeTypes.GetEnumerator();
 							myEnumerator.Reset();
 							while (myEnumerator.MoveNext())
@@ -311,8 +311,8 @@ namespace SCLFileGenerator
 									if (m_AddedLNodeTypes.IndexOf(sType) < 0)
 									{
 										m_AddedLNodeTypes.Add(sType);
-										eLNode = (XmlElement)aTargetSCL.ImportNode(eLNodeType, true);
-										eTempLN.InsertBefore(eLNode, eLN);
+										eNewLNodeType = (XmlElement)aTargetSCL.ImportNode(eLNodeType, true);
+										eTempLN.InsertBefore(eNewLNodeType, eReferenceElement);
 									}
 								}
 							}
@@ -326,7 +326,7 @@ namespace SCLFileGenerator
 							arrTags = new string[] { XML_ENUMTYPE };
 							// DOTypes go before the first EnumType and are skipped when the target
 							// already has that id.
-							eLN = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+							eReferenceElement = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
 							myEnumerator = nlDOTypes.GetEnumerator();
 							myEnumerator.Reset();
 							while (myEnumerator.MoveNext())
@@ -341,7 +341,7 @@ namespace SCLFileGenerator
 									{
 										eTempLN.InsertBefore(
 											aTargetSCL.ImportNode(eDOType, true), 
-											eLN);
+											eReferenceElement);
 									}
 								}
 							}
@@ -404,20 +404,20 @@ namespace SCLFileGenerator
 					{
 						SetNamespaceManager(ref dSCLDocument, (int) SET_NAMESPACE.TARGET);
 						sPath = "//" + m_sTargetNSPrefix + XML_LDEVICE;
-						XmlElement eTempLN = (XmlElement)dSCLDocument.SelectSingleNode(sPath, m_TargetNamespaceManager);
-						if (eTempLN != null)
+						XmlElement eLDevice = (XmlElement)dSCLDocument.SelectSingleNode(sPath, m_TargetNamespaceManager);
+						if (eLDevice != null)
 						{
 							arrTags = new string[] { XML_LN };
-							XmlElement eLN = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
-							XmlElement eLNDOI = null;
+							XmlElement eFirstLN = XmlUtils.GetElement(ref eLDevice, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+							XmlElement eNewLN = null;
 							IEnumerator myEnumerator = nlLNs.GetEnumerator();
 							while (myEnumerator.MoveNext())
 							{
-								eLNDOI = (XmlElement)myEnumerator.Current;
-								eLNDOI = (XmlElement)dSCLDocument.ImportNode(eLNDOI, true);
+								eNewLN = (XmlElement)myEnumerator.Current;
+								eNewLN = (XmlElement)dSCLDocument.ImportNode(eNewLN, true);
 								// The LNs are inserted before the first existing LN of the first
 								// LDevice found, and keep their list order.
-								eTempLN.InsertBefore(eLNDOI, eLN);
+								eLDevice.InsertBefore(eNewLN, eFirstLN);
 							}
 							bReturn = true;
 						}
@@ -448,20 +448,20 @@ namespace SCLFileGenerator
 					{
 						SetNamespaceManager(ref dSCLDocument, (int) SET_NAMESPACE.TARGET);
 						sPath = "//" + m_sTargetNSPrefix + XML_DATATYPETEMPLATES;
-						XmlElement eTempLN = (XmlElement)dSCLDocument.SelectSingleNode(sPath, m_TargetNamespaceManager);
-						if (eTempLN != null)
+						XmlElement eDataTypeTemplates = (XmlElement)dSCLDocument.SelectSingleNode(sPath, m_TargetNamespaceManager);
+						if (eDataTypeTemplates != null)
 						{
 							arrTags = new string[] { XML_LNODETYPE };
-							XmlElement eLN = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
-							XmlElement eLNDOI = null;
+							XmlElement eFirstLNodeType = XmlUtils.GetElement(ref eDataTypeTemplates, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+							XmlElement eNewLNodeType = null;
 							IEnumerator myEnumerator = nlLNodeTypes.GetEnumerator();
 							while (myEnumerator.MoveNext())
 							{
-								eLNDOI = (XmlElement)myEnumerator.Current;
-								eLNDOI = (XmlElement)dSCLDocument.ImportNode(eLNDOI, true);
+								eNewLNodeType = (XmlElement)myEnumerator.Current;
+								eNewLNodeType = (XmlElement)dSCLDocument.ImportNode(eNewLNodeType, true);
 								// Every node is inserted directly after the same reference
 								// element. As a result, they appear in reverse order of the list.
-								eTempLN.InsertAfter(eLNDOI, eLN);
+								eDataTypeTemplates.InsertAfter(eNewLNodeType, eFirstLNodeType);
 							}
 							bReturn = true;
 						}
@@ -590,9 +590,9 @@ namespace SCLFileGenerator
 		{
 			bool bReturn = false;
 			string sPath = null;
-			XmlElement eTempLN = null;
-			XmlElement eLN = null;
-			XmlElement eLNDOI = null;
+			XmlElement eLN0 = null;
+			XmlElement eFirstDOI = null;
+			XmlElement eDOI = null;
 			string[] arrTags = new string[] {XML_DOI};
 			IEnumerator myEnumerator = null;
 
@@ -603,18 +603,18 @@ namespace SCLFileGenerator
 					sPath = "/" + m_sTargetNSPrefix + "SCL/" + m_sTargetNSPrefix + XML_IED + 
 							"/" + m_sTargetNSPrefix + "AccessPoint/" + m_sTargetNSPrefix + XML_SERVER +
 							"/" + m_sTargetNSPrefix + XML_LDEVICE + "/" + m_sTargetNSPrefix + XML_LN0;
-					eTempLN = (XmlElement)aTargetSCL.SelectSingleNode(sPath, m_TargetNamespaceManager);
-					if (eTempLN != null)
+					eLN0 = (XmlElement)aTargetSCL.SelectSingleNode(sPath, m_TargetNamespaceManager);
+					if (eLN0 != null)
 					{
-						eLN = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+						eFirstDOI = XmlUtils.GetElement(ref eLN0, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
 						myEnumerator = nlLLN0DOIs.GetEnumerator();
 						myEnumerator.Reset();
 						while(myEnumerator.MoveNext())
 						{
-							eLNDOI = (XmlElement)myEnumerator.Current;
-							if (eLNDOI != null)
+							eDOI = (XmlElement)myEnumerator.Current;
+							if (eDOI != null)
 							{
-								eTempLN.InsertBefore(aTargetSCL.ImportNode(eLNDOI, true), eLN);
+								eLN0.InsertBefore(aTargetSCL.ImportNode(eDOI, true), eFirstDOI);
 							}
 						}
 						bReturn = true;
@@ -638,9 +638,9 @@ namespace SCLFileGenerator
 			bool bReturn = false;
 			string sPath = null;
 			XmlNodeList nlLNodeTypes = null;
-			XmlElement eTempLN = null;
-			XmlElement eLNDO = null;
 			XmlElement eLNodeType = null;
+			XmlElement eLNDO = null;
+			XmlElement eFirstDO = null;
 			string[] arrTags = new string[] {XML_DO};
 			IEnumerator myEnumerator = null;
 			IEnumerator myEnumerator2 = null;
@@ -659,10 +659,10 @@ namespace SCLFileGenerator
 					myEnumerator.Reset();
 					while (myEnumerator.MoveNext())
 					{
-						eTempLN = (XmlElement)myEnumerator.Current;
-						if (eTempLN != null)
+						eLNodeType = (XmlElement)myEnumerator.Current;
+						if (eLNodeType != null)
 						{
-							eLNodeType = XmlUtils.GetElement(ref eTempLN, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+							eFirstDO = XmlUtils.GetElement(ref eLNodeType, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
 							myEnumerator2 = nlLNDOs.GetEnumerator();
 							myEnumerator2.Reset();
 							while (myEnumerator2.MoveNext())
@@ -672,7 +672,7 @@ namespace SCLFileGenerator
 								{
 									// The same DO list is imported into every matching LNodeType,
 									// ahead of its first DO element.
-									eTempLN.InsertBefore(aTargetSCL.ImportNode(eLNDO, true), eLNodeType);
+									eLNodeType.InsertBefore(aTargetSCL.ImportNode(eLNDO, true), eFirstDO);
 								}
 							}
 							bReturn = true;
@@ -695,7 +695,7 @@ namespace SCLFileGenerator
 			bool bReturn = false;
 			string sPath = null;
 			XmlElement eDataSet = null;
-			XmlElement eEL = null;
+			XmlElement eLN0 = null;
 			XmlElement eElement = null;
 			string[] arrTags = new string[] { XML_DATASET, XML_REPORTCONTROL, XML_DOI };
 			IEnumerator myEnumerator = null;
@@ -707,19 +707,19 @@ namespace SCLFileGenerator
 					sPath = "/" + m_sTargetNSPrefix + "SCL/" + m_sTargetNSPrefix + XML_IED + 
 							"/" + m_sTargetNSPrefix + "AccessPoint/" + m_sTargetNSPrefix + XML_SERVER +
 							"/" + m_sTargetNSPrefix + XML_LDEVICE + "/" + m_sTargetNSPrefix + XML_LN0;
-					eEL = (XmlElement)aTargetSCL.SelectSingleNode(sPath, m_TargetNamespaceManager);
-					if (eEL != null)
+					eLN0 = (XmlElement)aTargetSCL.SelectSingleNode(sPath, m_TargetNamespaceManager);
+					if (eLN0 != null)
 					{
 						// LLN0 FCDAs are collected into a DataSet named StatUrg. It is created if
 						// missing and placed before any DataSet, ReportControl or DOI.
 						sPath = m_sTargetNSPrefix + "DataSet[@name='StatUrg']";
-						eDataSet = (XmlElement)eEL.SelectSingleNode(sPath, m_TargetNamespaceManager);
+						eDataSet = (XmlElement)eLN0.SelectSingleNode(sPath, m_TargetNamespaceManager);
 						if (eDataSet == null)
 						{
 							eDataSet = aTargetSCL.CreateElement("DataSet", m_sTargetNameSpaceURI);
 							eDataSet.SetAttribute("name", "StatUrg");
-							eElement = XmlUtils.GetElement(ref eEL, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
-							eEL.InsertBefore(eDataSet, eElement);
+							eElement = XmlUtils.GetElement(ref eLN0, ref arrTags, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
+							eLN0.InsertBefore(eDataSet, eElement);
 						}
 						if (eDataSet != null)
 						{
@@ -1002,22 +1002,22 @@ namespace SCLFileGenerator
 				sPath = "//" + m_sTargetNSPrefix + "" + XML_LN + "[@" + XML_LNCLASS + "='" + XML_RFUF + "' or " 
 					+ "@" + XML_LNCLASS + "='" + XML_QVVR + "' or " + "@" + XML_LNCLASS + "='" + XML_RFLO + "']" 
 					+ "/" + m_sTargetNSPrefix + XML_DOI + "[@name='" + XML_NAMEPLT+ "']";
-				XmlNodeList nlLNs = dSCLDocument.SelectNodes(sPath, m_TargetNamespaceManager);
-				if (nlLNs.Count > 0)
+				XmlNodeList nlNamPlts = dSCLDocument.SelectNodes(sPath, m_TargetNamespaceManager);
+				if (nlNamPlts.Count > 0)
 				{
-					IEnumerator myEnum = nlLNs.GetEnumerator();
-					XmlElement eLN = null;
+					IEnumerator myEnum = nlNamPlts.GetEnumerator();
+					XmlElement eNamPlt = null;
 					while (myEnum.MoveNext())
 					{
-						eLN = (XmlElement)myEnum.Current;
+						eNamPlt = (XmlElement)myEnum.Current;
 						
-						XmlElement eNewDOI = dSCLDocument.CreateElement(XML_DAI, m_sTargetNameSpaceURI);
-						eNewDOI.SetAttribute(XML_NAME, "lnNs");
-						eNewDOI.SetAttribute("valKind", "Set");
-						eLN.AppendChild(eNewDOI);
+						XmlElement eNewDAI = dSCLDocument.CreateElement(XML_DAI, m_sTargetNameSpaceURI);
+						eNewDAI.SetAttribute(XML_NAME, "lnNs");
+						eNewDAI.SetAttribute("valKind", "Set");
+						eNamPlt.AppendChild(eNewDAI);
 						XmlElement eNewVal = dSCLDocument.CreateElement(XML_VAL, m_sTargetNameSpaceURI);
 						eNewVal.InnerText = "DRAVEVIO";
-						eNewDOI.AppendChild(eNewVal);
+						eNewDAI.AppendChild(eNewVal);
 					}
 					bReturn = true;
 				}
