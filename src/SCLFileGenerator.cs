@@ -35,8 +35,8 @@ namespace SCLFileGenerator
             XmlDocument xStandardFunction = new XmlDocument();
             string sFileName = null;
             ArrayList calStandardFunctionIndex = new ArrayList();
-            ArrayList caldStandardFunction = new ArrayList();
-            ArrayList caldStandardAndSystemFunction = new ArrayList();
+            ArrayList calApplicationFunctions = new ArrayList();
+            ArrayList calSystemFunctions = new ArrayList();
             XmlNodeList xndLLN0DOIs = null;
             XmlNodeList xndLNDOIs = null;
             XmlNodeList xndLLN0DOs = null;
@@ -143,13 +143,13 @@ namespace SCLFileGenerator
                                     {
                                         // xndLNDOIs is passed by ref, so this call may change
                                         // which list later files see.
-                                        string dFunctionList = m_StandardPart.AddStandardPart(ref xDoc, ref xStandardFunction, ref xndLNDOIs);
-                                        if (dFunctionList != null)
+                                        string sFunctionBlock = m_StandardPart.AddStandardPart(ref xDoc, ref xStandardFunction, ref xndLNDOIs);
+                                        if (sFunctionBlock != null)
                                         {
                                             if (iFunctionList == 0) //System Function
-                                                caldStandardAndSystemFunction.Add(dFunctionList);
+                                                calSystemFunctions.Add(sFunctionBlock);
                                             else if (iFunctionList == 1) //Application Function
-                                                caldStandardFunction.Add(dFunctionList);
+                                                calApplicationFunctions.Add(sFunctionBlock);
                                         }
 
                                         // Application files taken as SCL are recorded here so that
@@ -216,12 +216,12 @@ namespace SCLFileGenerator
                                         xStandardFunction.DocumentElement.Name != null && 
                                         xStandardFunction.DocumentElement.Name.IndexOf("SAObjects") > -1)
                                     {
-                                        string dFunctionList = m_PrivatePart.AddPrivatePart(ref xDoc, ref xStandardFunction, bMenusEnabled, bParametersEnabled);
+                                        string sFunctionBlock = m_PrivatePart.AddPrivatePart(ref xDoc, ref xStandardFunction, bMenusEnabled, bParametersEnabled);
                                         // Function-list names are kept unique here, although the
                                         // standard pass above adds them without a check.
-                                        if (dFunctionList != null && !caldStandardFunction.Contains(dFunctionList))
+                                        if (sFunctionBlock != null && !calApplicationFunctions.Contains(sFunctionBlock))
                                         {
-                                            caldStandardFunction.Add(dFunctionList);
+                                            calApplicationFunctions.Add(sFunctionBlock);
                                         }                               
                                     }
                                 }
@@ -236,7 +236,7 @@ namespace SCLFileGenerator
  
                     // The descriptions are built from both lists after every file has been read,
                     // so the order of the calls matters.
-                    m_PrivatePart.AddFunctionListDescriptions(ref xDoc, ref caldStandardFunction, ref caldStandardAndSystemFunction);
+                    m_PrivatePart.AddFunctionListDescriptions(ref xDoc, ref calApplicationFunctions, ref calSystemFunctions);
 
 					XmlNodeList xndPrivates = m_MandatoryPart.GetPrivates();
 					if(xndPrivates != null)
@@ -288,8 +288,8 @@ namespace SCLFileGenerator
 			XmlDocument xStandardFunction = new XmlDocument();
 			string sFileName = null;
 			ArrayList calStandardFunctionIndex = new ArrayList();
-			ArrayList caldStandardFunction = new ArrayList();
-			ArrayList caldStandardAndSystemFunction = new ArrayList();
+			ArrayList calApplicationFunctions = new ArrayList();
+			ArrayList calSystemFunctions = new ArrayList();
 			XmlNodeList xndLLN0DOIs = null;
 			XmlNodeList xndLNDOIs = null;
 			XmlNodeList xndLLN0DOs = null;
@@ -375,13 +375,13 @@ namespace SCLFileGenerator
 									if (xStandardFunction.DocumentElement != null && 
 										xStandardFunction.DocumentElement.Name == "SCL")
 									{
-										string dFunctionList = m_StandardPart.AddStandardPart(ref xDoc, ref xStandardFunction, ref xndLNDOIs);
-										if (dFunctionList != null)
+										string sFunctionBlock = m_StandardPart.AddStandardPart(ref xDoc, ref xStandardFunction, ref xndLNDOIs);
+										if (sFunctionBlock != null)
 										{
 											if (iFunctionList == 0) //System Function
-												caldStandardAndSystemFunction.Add(dFunctionList);
+												calSystemFunctions.Add(sFunctionBlock);
 											else if (iFunctionList == 1) //Application Function
-												caldStandardFunction.Add(dFunctionList);
+												calApplicationFunctions.Add(sFunctionBlock);
 										}
 
 										// These indexes stop the private pass from reloading files
@@ -440,10 +440,10 @@ namespace SCLFileGenerator
 										xStandardFunction.DocumentElement.Name != null && 
 										xStandardFunction.DocumentElement.Name.IndexOf("SAObjects") > -1)
 									{
-										string dFunctionList = m_PrivatePart.AddPrivatePart(ref xDoc, ref xStandardFunction, bMenusEnabled, bParametersEnabled);
-										if (dFunctionList != null && !caldStandardFunction.Contains(dFunctionList))
+										string sFunctionBlock = m_PrivatePart.AddPrivatePart(ref xDoc, ref xStandardFunction, bMenusEnabled, bParametersEnabled);
+										if (sFunctionBlock != null && !calApplicationFunctions.Contains(sFunctionBlock))
 										{
-											caldStandardFunction.Add(dFunctionList);
+											calApplicationFunctions.Add(sFunctionBlock);
 										}                               
 									}
 								}
@@ -456,7 +456,7 @@ namespace SCLFileGenerator
 						}
 					}
  
-					m_PrivatePart.AddFunctionListDescriptions(ref xDoc, ref caldStandardFunction, ref caldStandardAndSystemFunction);
+					m_PrivatePart.AddFunctionListDescriptions(ref xDoc, ref calApplicationFunctions, ref calSystemFunctions);
 
 					XmlNodeList xndPrivates = m_MandatoryPart.GetPrivates();
 					if(xndPrivates != null)

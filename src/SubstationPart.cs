@@ -23,7 +23,7 @@ namespace SCLFileGenerator
 		{
 			bool bRet = false;
 			string[] arrElementOrder = null;
-			XmlElement eSubstation = null;
+			XmlElement eFirstIED = null;
 			XmlElement eVoltage = null;
 
 			if (aTargetSCL != null && aTargetSCL.DocumentElement != null)
@@ -49,8 +49,8 @@ namespace SCLFileGenerator
 					};
 
 				// Get the first IED element
-				eSubstation = XmlUtils.GetElement(ref eSCL, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
-				aTargetSCL.DocumentElement.InsertBefore(eSubstationPart, eSubstation);
+				eFirstIED = XmlUtils.GetElement(ref eSCL, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
+				aTargetSCL.DocumentElement.InsertBefore(eSubstationPart, eFirstIED);
 
 
 				//Create VoltageLevel under Substation
@@ -98,7 +98,7 @@ namespace SCLFileGenerator
 		{
 			bool bRet = false;
 			string[] arrElementOrder = null;
-			XmlElement eSubstation = null;
+			XmlElement eFirstIED = null;
 			XmlElement eVoltage = null;
 
 			if (aTargetSCL != null && aTargetSCL.DocumentElement != null)
@@ -118,8 +118,8 @@ namespace SCLFileGenerator
 					};
 
 				// Get the first IED element
-				eSubstation = XmlUtils.GetElement(ref eSCL, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
-				aTargetSCL.DocumentElement.InsertBefore(eSubstationPart, eSubstation);
+				eFirstIED = XmlUtils.GetElement(ref eSCL, ref arrElementOrder, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);      
+				aTargetSCL.DocumentElement.InsertBefore(eSubstationPart, eFirstIED);
 
 
 				//Create VoltageLevel under Substation
@@ -228,15 +228,15 @@ namespace SCLFileGenerator
 									// attributes only, plus virtual="true".
 									XmlElement eNewSlaveConductingEquipment = (XmlElement)eConductingEquipment.Clone();
 				
-									ArrayList aEquipments = new ArrayList();
+									ArrayList aChildNodes = new ArrayList();
 									// The children are copied into a list first, because removing
 									// them while enumerating the live ChildNodes list would skip
 									// nodes.
 									foreach (XmlNode xnChild in eNewSlaveConductingEquipment.ChildNodes) 
 									{		
-										aEquipments.Add(xnChild);
+										aChildNodes.Add(xnChild);
 									}
-									foreach (XmlNode xnChild in aEquipments) 
+									foreach (XmlNode xnChild in aChildNodes) 
 									{		
 										eNewSlaveConductingEquipment.RemoveChild(xnChild);
 									}
@@ -309,7 +309,7 @@ namespace SCLFileGenerator
 							// The ground dummy is per conducting equipment. The first "grounded"
 							// node creates it, and later "grounded" nodes on the same equipment
 							// draw a Private line to it.
-							Ground eObjectMimic = null;
+							Ground groundDummy = null;
 
 			
 							bool bObjectIsVirtual = false;
@@ -422,15 +422,15 @@ namespace SCLFileGenerator
 
 
 										// Create connection to ground
-										if (eObjectMimic!= null && mimicConductengEquipmentNode.m_sNodeName == "grounded") // Now only create connection from the first to the bay
+										if (groundDummy!= null && mimicConductengEquipmentNode.m_sNodeName == "grounded") // Now only create connection from the first to the bay
 										{
 											// If either coordinate of the ground dummy is zero,
 											// the position of the current grounded node is used
 											// instead.
-											if (eObjectMimic.m_iPosX == 0 || eObjectMimic.m_iPosY == 0)
+											if (groundDummy.m_iPosX == 0 || groundDummy.m_iPosY == 0)
 											{
-												eObjectMimic.m_iPosX = mimicConductengEquipmentNode.m_iX;
-												eObjectMimic.m_iPosY = mimicConductengEquipmentNode.m_iY;
+												groundDummy.m_iPosX = mimicConductengEquipmentNode.m_iX;
+												groundDummy.m_iPosY = mimicConductengEquipmentNode.m_iY;
 											}
 											// Create private element to terminal
 
@@ -443,13 +443,13 @@ namespace SCLFileGenerator
 											// and y scaled by 3.
 											XmlElement eLine = aTargetSCL.CreateElement("esld","Line",sESLDNS);
 											XmlElement eStopAt = aTargetSCL.CreateElement("esld","StopAt",sESLDNS);
-											iX = eObjectMimic.m_iPosX * iUnitMultiplier;
-											iY = eObjectMimic.m_iPosY * iUnitMultiplier;
+											iX = groundDummy.m_iPosX * iUnitMultiplier;
+											iY = groundDummy.m_iPosY * iUnitMultiplier;
 
 
 											eStopAt.SetAttribute("x",sSXYNS,iX.ToString());
 											eStopAt.SetAttribute("y",sSXYNS,iY.ToString());
-											eStopAt.SetAttribute("dir",sESLDNS,this.GetEsldDirection(eObjectMimic.m_eDirection));
+											eStopAt.SetAttribute("dir",sESLDNS,this.GetEsldDirection(groundDummy.m_eDirection));
 
 
 											eLine.AppendChild(eStopAt);
@@ -460,7 +460,7 @@ namespace SCLFileGenerator
 										}
 										else if (mimicConductengEquipmentNode.m_sNodeName == "grounded") // First create grounded object dummy
 										{
-											eObjectMimic = new Ground(mimicConductengEquipmentNode.m_iX,mimicConductengEquipmentNode.m_iY,Direction.up);
+											groundDummy = new Ground(mimicConductengEquipmentNode.m_iX,mimicConductengEquipmentNode.m_iY,Direction.up);
 										}
 
 										eConductingEquipmentForSetAttrs.AppendChild(eTerminal);
