@@ -950,8 +950,8 @@ namespace SCLFileGenerator
 					XmlElement eParent = null;
 					string sValue = null;
 					string sValue2 = null;
-					sPath = m_sTargetNSPrefix + "" + XML_DOI + "[@name='Beh' or @name='Mod' or @name='Health' or @name='NamPlt']/" + 
-						m_sTargetNSPrefix + "" + XML_DAI + "[@name='d']/" + m_sTargetNSPrefix + XML_VAL;
+					sPath = m_sTargetNSPrefix + XML_DOI + "[@name='Beh' or @name='Mod' or @name='Health' or @name='NamPlt']/" + 
+						m_sTargetNSPrefix + XML_DAI + "[@name='d']/" + m_sTargetNSPrefix + XML_VAL;
 
 					IEnumerator myEnumerator = nlElements.GetEnumerator();
 					while (myEnumerator.MoveNext())
@@ -999,7 +999,7 @@ namespace SCLFileGenerator
 				SetNamespaceManager(ref dSCLDocument, (int)SET_NAMESPACE.TARGET);
 				// Only the NamPlt DOIs of the RFUF, QVVR and RFLO classes are selected. Each of
 				// them gets an lnNs DAI appended, which marks the LN as non-standard.
-				sPath = "//" + m_sTargetNSPrefix + "" + XML_LN + "[@" + XML_LNCLASS + "='" + XML_RFUF + "' or " 
+				sPath = "//" + m_sTargetNSPrefix + XML_LN + "[@" + XML_LNCLASS + "='" + XML_RFUF + "' or " 
 					+ "@" + XML_LNCLASS + "='" + XML_QVVR + "' or " + "@" + XML_LNCLASS + "='" + XML_RFLO + "']" 
 					+ "/" + m_sTargetNSPrefix + XML_DOI + "[@name='" + XML_NAMEPLT+ "']";
 				XmlNodeList nlNamPlts = dSCLDocument.SelectNodes(sPath, m_TargetNamespaceManager);
@@ -1039,7 +1039,7 @@ namespace SCLFileGenerator
 			if (dSCLDocument != null)
 			{
 				SetNamespaceManager(ref dSCLDocument, (int)SET_NAMESPACE.TARGET);
-				sPath = "//" + m_sTargetNSPrefix + "" + 
+				sPath = "//" + m_sTargetNSPrefix + 
 						XML_LN + "[@" + XML_LNCLASS + "='" + XML_LPHD + "']/" + 
 						m_sTargetNSPrefix + XML_DOI + "[@name='" + XML_PHYNAM + "']/" + 
 						m_sTargetNSPrefix + XML_DAI + "/@" + XML_SADDR;
@@ -1094,8 +1094,8 @@ namespace SCLFileGenerator
 						eElement.SetAttribute(XML_TOOLID, m_sToolID);
 					}
 				}
-				sPath = "/" + m_sTargetNSPrefix + "" + XML_SCL + "/" + m_sTargetNSPrefix + "" + 
-						XML_DATATYPETEMPLATES + "/" + m_sTargetNSPrefix + "" + XML_LNODETYPE;
+				sPath = "/" + m_sTargetNSPrefix + XML_SCL + "/" + m_sTargetNSPrefix + 
+						XML_DATATYPETEMPLATES + "/" + m_sTargetNSPrefix + XML_LNODETYPE;
 				nlLNodeTypes = aTargetSCL.SelectNodes(sPath, m_TargetNamespaceManager);
 				myEnumerator = nlLNodeTypes.GetEnumerator();
 				myEnumerator.Reset();
@@ -1215,7 +1215,7 @@ namespace SCLFileGenerator
 										}
 									}
 									//Find correct RCB and move it to right page
-									sPath = string.Format(m_sTargetNSPrefix + "" + XML_REPORTCONTROL + "[@" + 
+									sPath = string.Format(m_sTargetNSPrefix + XML_REPORTCONTROL + "[@" + 
 														XML_DATSET + "='{0}']", sDataSetName);
 									// A ReportControl is copied from the source only when the
 									// target LLN0 does not yet have one for this data set. This
@@ -1225,7 +1225,7 @@ namespace SCLFileGenerator
 										sPath = "/" + m_sSourceNSPrefix + "SCL/" + m_sSourceNSPrefix + XML_IED +
 												"/" + m_sSourceNSPrefix + "AccessPoint/" + m_sSourceNSPrefix + XML_SERVER +
 												"/" + m_sSourceNSPrefix + XML_LDEVICE + "/" + m_sSourceNSPrefix +
-												XML_LN0 + "/" + m_sSourceNSPrefix + "" + XML_REPORTCONTROL + 
+												XML_LN0 + "/" + m_sSourceNSPrefix + XML_REPORTCONTROL + 
 												"[@" + XML_DATSET + "='{0}']";
 										sPath = string.Format(sPath, sDataSetName);
 										eRCB = (XmlElement)aSourceSCL.SelectSingleNode(sPath, m_SourceNamespaceManager);
