@@ -133,10 +133,8 @@ namespace SCLFileGenerator
 
 			if (aTargetSCL != null && aSourceSCL != null)
 			{
-				m_sSourceNSPrefix = "";
-				m_sSourceNameSpaceURI = "";
-				// Source namespace state is cleared and rebuilt for every call, because each call
-				// may pass a different source document.
+				// SetNamespaceManager clears and rebuilds the source namespace state for every call,
+				// because each call may pass a different source document.
 				SetNamespaceManager(ref aSourceSCL, (int) SET_NAMESPACE.SOURCE);
 				sPath = m_sSourceNSPrefix + "SCL/" + m_sSourceNSPrefix + "Header/@id";
 				XmlNode nodeTemp = aSourceSCL.SelectSingleNode(sPath, m_SourceNamespaceManager);
